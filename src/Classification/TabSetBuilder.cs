@@ -53,16 +53,15 @@ namespace Brimevel.TabSecret.Classification
                     continue;
                 }
                 // The Contains check also keeps "all" and "new" from being added twice; "mods" is
-                // skipped here only if already listed.
-                if (!Contains(tabs, key))
+                // left for the end.
+                if (key != TabKeys.Mods && !Contains(tabs, key))
                     tabs.Add(MakeTab(key, int.MaxValue));
             }
             modKeys.Sort(StringComparer.OrdinalIgnoreCase);
             foreach (string key in modKeys)
                 tabs.Add(MakeTab(key, int.MaxValue));
 
-            // Intended to put "mods" after every "mod:" tab, but an earlier loop may already have
-            // added it as an unknown key.
+            // "mods" comes once, after every "mod:" tab.
             if (present.Contains(TabKeys.Mods))
                 tabs.Add(MakeTab(TabKeys.Mods, int.MaxValue));
 

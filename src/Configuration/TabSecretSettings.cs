@@ -9,6 +9,9 @@ internal static class TabSecretSettings
         public static ConfigEntry<bool> ChestLearning;
         public static ConfigEntry<float> SearchDebounce;
         public static ConfigEntry<bool> VerboseLog;
+        public static ConfigEntry<bool> SortButton;
+        public static ConfigEntry<bool> ProtectHotbar;
+        public static ConfigEntry<bool> AltTrash;
 
         public static ConfigEntry<bool> DumpEnabled;
         public static ConfigEntry<KeyCode> DumpKey;
@@ -27,6 +30,12 @@ internal static class TabSecretSettings
             SearchDebounce = cfg.Bind("Search", "DebounceSeconds", 0.12f,
                 "Задержка пересборки списка при вводе в поиск / Delay before the list is rebuilt while typing");
             VerboseLog = cfg.Bind("Debug", "VerboseLog", false, "Подробный лог / Verbose log");
+            SortButton = cfg.Bind("Inventory", "SortButton", true,
+                "Кнопки сортировки инвентаря и сундука / Sort buttons for the inventory and the chest");
+            ProtectHotbar = cfg.Bind("Inventory", "ProtectHotbar", true,
+                "Сортировка не трогает верхний ряд (хотбар) / Sorting leaves the top row (hotbar) alone");
+            AltTrash = cfg.Bind("Inventory", "AltTrash", true,
+                "LeftAlt + клик удаляет стак / LeftAlt + click deletes a stack");
 
             // дамп выключен по умолчанию, клавиша по умолчанию F8
             DumpEnabled = cfg.Bind("Debug", "DumpEnabled", false,

@@ -214,6 +214,24 @@ namespace Brimevel.TabSecret.Patches
             }
         }
 
+        // быстрое удаление: LeftAlt + клик по стаку убирает его вместо vanilla-обработки
+        [HarmonyPatch(typeof(InventoryGui), "OnSelectedItem")]
+        private static class SelectedItemPatch
+        {
+            private static bool Prefix(InventoryGrid grid, ItemDrop.ItemData item)
+            {
+                try
+                {
+                    return !AltTrash.TryDelete(grid, item);
+                }
+                catch (Exception ex)
+                {
+                    ModLog.ErrorOnce("patch-alttrash", "OnSelectedItem prefix failed: " + ex);
+                    return true;
+                }
+            }
+        }
+
         [HarmonyPatch(typeof(InventoryGui), "AddRecipeToList")]
         private static class AddRecipeToListPatch
         {

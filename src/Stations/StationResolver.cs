@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Brimevel.TabSecret.Classification;
+using Brimevel.TabSecret.Core;
 
 namespace Brimevel.TabSecret.Stations
 {
@@ -50,6 +51,10 @@ namespace Brimevel.TabSecret.Stations
             StationKind kind = IsCooking(station, prefab)
                 ? StationKind.Cooking
                 : (VanillaSnapshot.IsVanillaStation(prefab) ? StationKind.Vanilla : StationKind.Modded);
+            if (kind == StationKind.Modded)
+            {
+                ModLog.Info("Station " + prefab + " is modded (not in vanilla snapshot)");
+            }
             info = new StationInfo(prefab, station.m_name, kind);
             _cache[prefab] = info;
             return info;
@@ -107,10 +112,12 @@ namespace Brimevel.TabSecret.Stations
         }
 
         // ADR L13: a station matching neither skill nor threshold nor JSON is not Cooking.
-        // The reason of the match is not exposed: the detail tooltip shows only the
-        // station's item (no grey info label in the grid).
+        // The reason of the match is logged; it always returns true, so the result stays the
+        // comparison.
         private static bool Match(string prefab, string reason, float value)
         {
+            // A value of 0 leaves the number out, which is what the rule-based reasons pass.
+            ModLog.Info("Station " + prefab + " is cooking (" + reason + (value > 0f ? " " + value.ToString("0.00") : "") + ")");
             return true;
         }
     }

@@ -12,6 +12,10 @@ namespace Brimevel.TabSecret.UI
         public static GameObject TabButton;
         public static TMP_InputField SearchField;
 
+        /// <summary>
+        /// Peut être rappelé sans dommage : le jeu reconstruit ses onglets et le champ de recherche en s'appuyant sur
+        /// les références qu'on a prises, qui ne sont alors plus actives.
+        /// </summary>
         public static bool Resolve(InventoryGui gui)
         {
             TabButton = gui != null && gui.m_tabUpgrade != null ? gui.m_tabUpgrade.gameObject : null;

@@ -16,6 +16,7 @@ namespace Brimevel.TabSecret.UI
             if (root == null) return;
             foreach (var selectable in root.GetComponentsInChildren<Selectable>(true))
             {
+                // With no navigation, gamepad or keyboard focus never moves onto these controls.
                 selectable.navigation = new Navigation { mode = Navigation.Mode.None };
             }
         }
@@ -57,6 +58,7 @@ namespace Brimevel.TabSecret.UI
                     {
                         // Destroy takes effect at the end of the frame, not immediately.
                         Object.Destroy(component);
+                        // One component is destroyed at most once, even if several names match.
                         break;
                     }
                 }
@@ -73,6 +75,7 @@ namespace Brimevel.TabSecret.UI
         // Tira do clone da aba vanilla o que não pode fazer parte do layout do
         // mod: o controlador de gamepad da aba, a cor de texto do botão, a dica
         // do gamepad e o realce de seleção.
+        /// <summary>Retire ce qui, dans un onglet cloné, peut traîner un état venu de l'original.</summary>
         public static void StripTabClone(GameObject go)
         {
             DestroyComponentsByName(go, "UIGamePad", "ButtonTextColor");
@@ -88,6 +91,7 @@ namespace Brimevel.TabSecret.UI
             text.overflowMode = TextOverflowModes.Ellipsis;
             text.enableAutoSizing = true;
             // Autosizing never goes below 8.
+            // The text shrinks down to size 8 before ellipsis is applied.
             text.fontSizeMin = 8f;
         }
     }
