@@ -14,6 +14,9 @@ namespace Brimevel.TabSecret.Tests
         public string Output { get; private set; }
         public int ExitCode { get; private set; }
 
+        /// <summary>What each "show" printed, in order.</summary>
+        public string[] Shows => Output.Split("show:\n")[1..];
+
         public string ConfigDir => Path.Combine(Root, "BepInEx", "config");
         public string SettingsFile => Path.Combine(ConfigDir, "com.brimevel.tabsecret.cfg");
 
