@@ -260,6 +260,8 @@ show
 type TabSecret_QuantityField 9
 craft
 show
+wait 9.1
+show
 ");
             string[] s = run.Shows;
             Assert.Contains("TabSecret_QuantityField (input, image) \"3\"", s[0]);
@@ -272,6 +274,9 @@ show
             Assert.Contains("TabSecret_QuantityField (input, image) \"1\"", s[5]);
             Assert.Contains("message: Not enough materials: crafting 5 (Center)", s[6]);
             Assert.Contains("TabSecret_QuantityField (input, image) \"5\"", s[6]);
+            // 0.9 x 5 x 2 s = 9 s: the 25 wood become 5 more clubs
+            Assert.DoesNotContain("Wood x", s[7]);
+            Assert.Contains("grid player 7,0: Club x1", s[7]);
         }
 
         [Fact]

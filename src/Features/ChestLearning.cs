@@ -55,6 +55,8 @@ namespace Brimevel.TabSecret.Features
 
         public static void ClearCache()
         {
+            // The item database changed: names from the previous one are dropped.
+            _names.Clear();
         }
 
         private static void OnChanged()
