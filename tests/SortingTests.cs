@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using Brimevel.TabSecret.Features;
 using Brimevel.TabSecret.Sorting;
+using Brimevel.TabSecret.UI;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using Type = ItemDrop.ItemData.ItemType;
 
@@ -37,6 +39,23 @@ namespace Brimevel.TabSecret.Tests
             Assert.Null(At(inv, 3, 1));
             Assert.Equal("Axe 1", At(inv, 0, 2));
             Assert.Equal(5, inv.GetAllItems().Count);
+        }
+
+        /// <summary>Named like the game's gamepad component on its buttons.</summary>
+        private class UIGamePad : MonoBehaviour { }
+
+        [Fact]
+        public void SortButtonCloneDropsTheTemplatesGamepadComponent()
+        {
+            var template = new GameObject("StackAll", typeof(RectTransform), typeof(Image), typeof(Button));
+            template.AddComponent<UIGamePad>();
+
+            GameObject clone = SortButtonView.Make(template.GetComponent<Button>(), template.transform.parent,
+                Vector3.zero, "TabSecret_SortPlayer", () => { }, "$brimevel_tabsecret_ui_sort");
+            FrameDriver.RunFrame(1f / 60f);
+
+            Assert.Null(clone.GetComponent<UIGamePad>());
+            Assert.NotNull(template.GetComponent<UIGamePad>());
         }
 
         [Fact]

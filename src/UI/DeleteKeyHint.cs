@@ -43,6 +43,7 @@ namespace Brimevel.TabSecret.UI
 
         private static GameObject _driver;
         private static bool _created;
+        private static bool _hinted;
         private static float _fadeStart = -1f;
         private static float _fadeInStart = -1f;
         private static bool _wasVisible;
@@ -63,10 +64,11 @@ namespace Brimevel.TabSecret.UI
                     _created = false;
                 }
 
-                if (!_created)
+                if (!_created || (TabSecretSettings.AltTrash.Value && !_hinted))
                 {
                     // The option value at this moment decides whether hint entries are made. Rows
-                    // are tracked either way, so they fade even with the option off.
+                    // are tracked either way, so they fade even with the option off. Turning the
+                    // option on later runs Create again to make the entries.
                     Create(TabSecretSettings.AltTrash.Value);
                 }
 
@@ -389,6 +391,7 @@ namespace Brimevel.TabSecret.UI
             }
 
             _created = true;
+            _hinted = addHint;
             _wasVisible = InventoryGui.IsVisible();
             // The driver is made once and survives scene loads. A reset only re-finds rows and
             // sources.

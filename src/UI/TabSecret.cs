@@ -110,7 +110,7 @@ namespace Brimevel.TabSecret.UI
             {
                 var typeName = behaviour.GetType().Name;
                 // Behaviours are matched by type name.
-                if (typeName == "UIGamepadButton" || typeName == "ButtonTextColor")
+                if (typeName == "UIGamePad" || typeName == "ButtonTextColor")
                 {
                     UnityEngine.Object.Destroy(behaviour);
                 }
