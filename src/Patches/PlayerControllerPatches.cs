@@ -17,7 +17,7 @@ namespace Brimevel.TabSecret.Patches
             MethodInfo target = AccessTools.Method(typeof(PlayerController), "TakeInput");
             if (target == null)
             {
-                ModLog.Warn("PlayerController.TakeInput not found: movement while typing is NOT blocked (see docs/ANALYST_REQUEST_2.md)");
+                ModLog.Warn("PlayerController.TakeInput not found: movement while typing is NOT blocked");
                 return;
             }
             MethodInfo postfix = AccessTools.Method(typeof(PlayerControllerPatches), nameof(TakeInputPostfix));

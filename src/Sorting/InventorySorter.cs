@@ -59,7 +59,7 @@ namespace Brimevel.TabSecret.Sorting
             return p.x >= 0 && p.x < inventory.GetWidth() && p.y >= skipRows && p.y < rows;
         }
 
-        // ADR J20: one pass, full stacks filled from the smaller ones.
+        // One pass, full stacks filled from the smaller ones.
         private static void MergeStacks(Inventory inventory, int skipRows, int rows)
         {
             var groups = new Dictionary<string, List<ItemDrop.ItemData>>();

@@ -66,7 +66,6 @@ namespace Brimevel.TabSecret.Sorting
             "3.7:Torch,Scythe,Lantern,Wishbone_Compass,Demister"
         };
 
-        // Ref. ADR J2.
         public static string IdOf(ItemDrop.ItemData item)
         {
             // The drop prefab's name is used when present, otherwise the shared name, and an empty

@@ -2,7 +2,7 @@ using System;
 
 namespace Brimevel.TabSecret.Sorting
 {
-    // ADR J23 table: grid sort only, not the cross-mod tier of the intended field.
+    // Grid sort only, not the cross-mod tier of the intended field.
     internal static class MaterialTierOrder
     {
         private static readonly string[] Names =

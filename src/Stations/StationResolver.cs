@@ -34,7 +34,7 @@ namespace Brimevel.TabSecret.Stations
         {
             if (station == null) return null;
             // ObjectDB is already loaded by the game while the inventory and the building
-            // hover text use the station: no forced build (ADR L6).
+            // hover text use the station: no forced build.
             int count = ObjectDB.instance != null && ObjectDB.instance.m_recipes != null
                 ? ObjectDB.instance.m_recipes.Count : 0;
             // A different recipe count drops every cached kind. The count is 0 while ObjectDB or
@@ -111,7 +111,7 @@ namespace Brimevel.TabSecret.Stations
             return total == 0 ? 0f : (float)food / total;
         }
 
-        // ADR L13: a station matching neither skill nor threshold nor JSON is not Cooking.
+        // A station matching neither skill nor threshold nor JSON is not Cooking.
         // The reason of the match is logged; it always returns true, so the result stays the
         // comparison.
         private static bool Match(string prefab, string reason, float value)

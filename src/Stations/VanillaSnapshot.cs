@@ -67,7 +67,7 @@ namespace Brimevel.TabSecret.Stations
             StationsCaptured = true;
         }
 
-        // Ref. ADR J6 : Vanilla = prefab présent dans le snapshot.
+        // Vanilla = prefab présent dans le snapshot.
         // Sans snapshot, tout item est Vanilla.
         public static bool IsVanillaItem(string prefabName)
         {
