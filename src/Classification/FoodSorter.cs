@@ -11,35 +11,35 @@ internal static class FoodSorter
             // A non-food recipe goes to "other" before the item's shared data is read.
             if (!IsFood(recipe))
             {
-                return "other";
+                return TabKeys.Other;
             }
 
-            ItemDrop.ItemData.SharedData ex = recipe.m_item.m_itemData.m_shared;
+            ItemDrop.ItemData.SharedData shared = recipe.m_item.m_itemData.m_shared;
 
-            float health = ex.m_food;
-            float stamina = ex.m_foodStamina;
-            float eitr = ex.m_foodEitr;
+            float health = shared.m_food;
+            float stamina = shared.m_foodStamina;
+            float eitr = shared.m_foodEitr;
 
             // Any eitr beats the other stats, so a 10 health, 5 stamina, 1 eitr dish lands in
             // "eitr".
             if (eitr > 0f)
             {
-                return "eitr";
+                return TabKeys.Eitr;
             }
 
             // The comparisons are strict, so a tie such as 20 health and 20 stamina falls through
             // to "other".
             if (health > stamina && health > eitr)
             {
-                return "health";
+                return TabKeys.Health;
             }
 
             if (stamina > health && stamina > eitr)
             {
-                return "stamina";
+                return TabKeys.Stamina;
             }
 
-            return "other";
+            return TabKeys.Other;
         }
 
         /// <summary>Предмет-результат — еда: тип Consumable + хоть одно из трёх food-полей.</summary>

@@ -38,7 +38,7 @@ internal static class RuleEngine
             {
                 // An empty mod name (Unknown) goes to the shared "mods" tab, and a known one gets
                 // its own "mod:<name>" key.
-                tabKey = modName.Length == 0 ? "mods" : "mod:" + modName;
+                tabKey = modName.Length == 0 ? TabKeys.Mods : TabKeys.ModPrefix + modName;
             }
             else
             {

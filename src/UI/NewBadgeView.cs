@@ -53,7 +53,7 @@ namespace Brimevel.TabSecret.UI
             }
 
             TMP_Text text = go.GetComponent<TMP_Text>();
-            text.text = Loc.T("$brimevel_tabsecret_ui_new_badge");
+            text.text = Loc.T(Tokens.UiNewBadge);
             text.enableAutoSizing = false;
             text.fontSize = 10f;
             text.fontStyle = FontStyles.Bold;

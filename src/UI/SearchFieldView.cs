@@ -47,7 +47,7 @@ namespace Brimevel.TabSecret.UI
         {
             if (_input == null) return;
             if (_input.placeholder is TMP_Text ph)
-                ph.text = Lang.Loc.T("$brimevel_tabsecret_ui_search_placeholder");
+                ph.text = Lang.Loc.T(Lang.Tokens.UiSearchPlaceholder);
         }
 
         public static void SetText(string text)
