@@ -175,16 +175,16 @@ namespace Brimevel.TabSecret.Classification
                         continue;
                     // The tab a skill rule points to is read from "tab"; each name under "skills"
                     // becomes its own SkillOverride sharing the same item types.
-                    string skill = JsonLite.GetString(o, "tab", null);
+                    string tab = JsonLite.GetString(o, "tab", null);
                     List<string> names = new List<string>();
                     List<string> types = new List<string>();
                     ReadStrings(JsonLite.GetList(o, "skills"), names);
                     ReadStrings(JsonLite.GetList(o, "itemTypes"), types);
-                    if (string.IsNullOrEmpty(skill))
+                    if (string.IsNullOrEmpty(tab))
                         continue;
                     foreach (string skillName in names)
                     {
-                        SkillOverride so = new SkillOverride { Skill = skillName, Tab = skill };
+                        SkillOverride so = new SkillOverride { Skill = skillName, Tab = tab };
                         so.ItemTypes.AddRange(types);
                         rules.SkillOverrides.Add(so);
                     }

@@ -16,7 +16,8 @@ namespace Brimevel.TabSecret.Features
     internal static class RepairAll
     {
         /// <summary>
-        /// Not set in this file.
+        /// Set by the OnRepairPressed patch while its press repaired everything, so vanilla's
+        /// RepairOneItem is skipped.
         /// </summary>
         public static bool Handled;
 

@@ -268,8 +268,8 @@ namespace Brimevel.TabSecret.Patches
                 {
                     if (SeenRecipeStore.Count == 0 || !__instance.InCraftTab())
                         return;
-                    ItemDrop.ItemData station;
-                    Recipe recipe = Core.Reflect.SelectedRecipe(__instance, out station);
+                    ItemDrop.ItemData upgradeItem;
+                    Recipe recipe = Core.Reflect.SelectedRecipe(__instance, out upgradeItem);
                     if (recipe == null || recipe.m_item == null)
                         return;
                     string prefab = recipe.m_item.gameObject.name;

@@ -83,10 +83,10 @@ namespace Brimevel.TabSecret.UI
 
         private static bool IsBackground(string key)
         {
-            string[] interior = { "bkg", "background", "darken", "button", "panel", "frame",
+            string[] backgrounds = { "bkg", "background", "darken", "button", "panel", "frame",
                 "outline", "highlight", "selected", "armor", "shield" };
-            for (int i = 0; i < interior.Length; i++)
-                if (key.Contains(interior[i])) return true;
+            for (int i = 0; i < backgrounds.Length; i++)
+                if (key.Contains(backgrounds[i])) return true;
             return false;
         }
 
