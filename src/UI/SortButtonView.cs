@@ -1,6 +1,7 @@
 using HarmonyLib;
 using Brimevel.TabSecret.Configuration;
 using Brimevel.TabSecret.Core;
+using Brimevel.TabSecret.Lang;
 using System;
 using TMPro;
 using UnityEngine;
@@ -153,7 +154,7 @@ namespace Brimevel.TabSecret.UI
 
         internal static void AttachTooltip(GameObject go, string token)
         {
-            AttachTooltipText(go, global::Brimevel.TabSecret.Lang.Loc.T(token));
+            AttachTooltipText(go, Loc.T(token));
         }
 
         internal static void AttachTooltipText(GameObject go, string text)
@@ -181,7 +182,7 @@ namespace Brimevel.TabSecret.UI
                 var tip = root != null ? root.GetComponent<UITooltip>() : null;
                 if (tip != null)
                 {
-                    tip.m_text = global::Brimevel.TabSecret.Lang.Loc.T("$brimevel_tabsecret_ui_sort");
+                    tip.m_text = Loc.T("$brimevel_tabsecret_ui_sort");
                 }
             }
         }

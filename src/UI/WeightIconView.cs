@@ -1,5 +1,6 @@
 using Brimevel.TabSecret.Configuration;
 using Brimevel.TabSecret.Core;
+using Brimevel.TabSecret.Lang;
 using System;
 using UnityEngine;
 using UnityEngine.UI;
@@ -96,7 +97,7 @@ namespace Brimevel.TabSecret.UI
             var tip = _overlay != null ? _overlay.GetComponent<UITooltip>() : null;
             if (tip != null)
             {
-                tip.m_text = global::Brimevel.TabSecret.Lang.Loc.T("$brimevel_tabsecret_ui_sort_weight");
+                tip.m_text = Loc.T("$brimevel_tabsecret_ui_sort_weight");
             }
         }
 
